@@ -1,0 +1,11 @@
+using SUI;
+using UnityEngine;
+
+namespace SonsOfTheFurrest;
+
+public class SonsOfTheFurrestUi
+{
+    public static void Create()
+    {
+    }
+}
