@@ -17,6 +17,18 @@ public class JobTests
 {
     private static readonly SonsOfTheFurrest mod = SonsMod.Load<SonsOfTheFurrest>();
 
+    // A new game: the players of the last one are gone, these are spawned, the first one local
+    private static GameObject[] StartGame(params PlayerRace.Race[] races)
+    {
+        MultiplayerUtilities._playerEntities.ForEach(entity => GameObject.Destroy(entity.gameObject));
+        MultiplayerUtilities._playerEntities.Clear();
+        var players = races.Select((race, i) => MultiplayerUtilities.SpawnPlayer(race, i == 0)).ToArray();
+        mod.StartGame();
+        return players;
+    }
+
+    private static SkinnedMeshRenderer Mesh(GameObject player, string path) => player.transform.Find(path).GetComponent<SkinnedMeshRenderer>();
+
     [Fact]
     public void ModLoads()
     {
@@ -25,5 +37,56 @@ public class JobTests
         Assert.Single(patches.Postfixes);
         Assert.All(typeof(FurrestPrefab).GetProperties(), property => Assert.NotNull(property.GetValue(null)));
         Assert.Equal("SonsOfTheFurrest.cfg", Config.Category.FileName);
+    }
+
+    [Fact]
+    public void GameStartAnthrofiesTheLocalPlayer()
+    {
+        var local = StartGame(PlayerRace.Race.Fox)[0];
+
+        var head = Mesh(local, "RaceSystem/fox(Clone)/fox_head");
+        var bones = local.transform.Find("PlayerAnimator/Root/Hips/Spine/Spine1/Spine2");
+        Assert.Same(bones, head.bones[0]);
+        Assert.Same(bones.Find("Neck"), head.bones[1]);
+        Assert.Same(bones.Find("Neck/Head"), head.bones[3]);
+        Assert.Equal("Sons/HDRPLit", head.sharedMaterial.shader.name);
+        Assert.Equal(257u, head.renderingLayerMask);
+        Assert.True(head.updateWhenOffscreen);
+        Assert.Equal(ShadowCastingMode.ShadowsOnly, head.shadowCastingMode);
+        Assert.Equal(new Vector3(0.95f, 0.95f, 0.95f), local.transform.Find("PlayerAnimator/Root/Hips/Spine/fox_tail(Clone)").localScale);
+        Assert.Same(FurrestPrefab.FoxArmLeftMat, Mesh(local, "RaceSystem/LeftArm").sharedMaterial);
+        Assert.Same(FurrestPrefab.FoxArmRightMat, Mesh(local, "RaceSystem/RightArm").sharedMaterial);
+        Assert.Same(FurrestPrefab.FoxArmLeftMat, Mesh(local, "LeftHandTrim").sharedMaterial);
+        Assert.Same(FurrestPrefab.FoxArmRightMat, Mesh(local, "RightHandTrim").sharedMaterial);
+        Assert.False(local.transform.Find("RaceSystem/VanillaHead").gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void RemoteViewUpdateAnthrofiesThatPlayer()
+    {
+        var remote = StartGame(PlayerRace.Race.Fox, PlayerRace.Race.Deer)[1];
+        Assert.Null(remote.transform.Find("RaceSystem/deer(Clone)"));
+
+        remote.GetComponent<CoopPlayerRemoteSetup>().UpdatePlayerView();
+
+        Assert.Equal(ShadowCastingMode.On, Mesh(remote, "RaceSystem/deer(Clone)/deer_head").shadowCastingMode);
+        Assert.NotNull(remote.transform.Find("PlayerAnimator/Root/Hips/Spine/deer_tail(Clone)"));
+    }
+
+    [Theory]
+    [InlineData(PlayerRace.Race.Fox, "fox")]
+    [InlineData(PlayerRace.Race.RedLynx, "lynx")]
+    [InlineData(PlayerRace.Race.GoldenDeer, "deer")]
+    [InlineData(PlayerRace.Race.Dog, "collie")]
+    [InlineData(PlayerRace.Race.Frostfox, "afox")]
+    [InlineData((PlayerRace.Race)99, "lynx")]
+    public void RaceMapsToSpeciesAndAnthrofyingAgainLeavesOneOfEach(PlayerRace.Race race, string species)
+    {
+        var local = StartGame(race)[0];
+
+        SonsOfTheFurrest.Anthrofy(local);
+
+        Assert.Equal(species + "(Clone)", local.transform.Find("RaceSystem").gameObject.GetChildren().Single(c => c.name.EndsWith("(Clone)")).name);
+        Assert.Equal(species + "_tail(Clone)", local.transform.Find("PlayerAnimator/Root/Hips/Spine").gameObject.GetChildren().Single(c => c.name.EndsWith("(Clone)")).name);
     }
 }
