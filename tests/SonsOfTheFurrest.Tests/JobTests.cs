@@ -27,7 +27,17 @@ public class JobTests
         return players;
     }
 
+    private static void Frames(int count, float deltaTime)
+    {
+        for (var i = 0; i < count; i++)
+        {
+            mod.UpdateWorld(deltaTime);
+        }
+    }
+
     private static SkinnedMeshRenderer Mesh(GameObject player, string path) => player.transform.Find(path).GetComponent<SkinnedMeshRenderer>();
+
+    private static PlayerRaceSystem Race(GameObject player) => player.transform.Find("RaceSystem").GetComponent<PlayerRaceSystem>();
 
     [Fact]
     public void ModLoads()
@@ -88,5 +98,77 @@ public class JobTests
 
         Assert.Equal(species + "(Clone)", local.transform.Find("RaceSystem").gameObject.GetChildren().Single(c => c.name.EndsWith("(Clone)")).name);
         Assert.Equal(species + "_tail(Clone)", local.transform.Find("PlayerAnimator/Root/Hips/Spine").gameObject.GetChildren().Single(c => c.name.EndsWith("(Clone)")).name);
+    }
+
+    [Fact]
+    public void F3ReanthrofiesEveryPlayerAndHidesTheDuplicateSelfsSpine()
+    {
+        var players = StartGame(PlayerRace.Race.Fox, PlayerRace.Race.Lynx, PlayerRace.Race.Deer);
+        Race(players[1]).CurrentRace = PlayerRace.Race.Dog;
+        players[1].transform.Find("PlayerAnimator/Root/Hips/Spine").gameObject.SetActive(false);
+        players[2].transform.Find("RaceSystem").gameObject.SetActive(false);
+
+        mod.UpdateWorld(0.01f, KeyCode.F3);
+
+        Assert.NotNull(players[0].transform.Find("RaceSystem/fox(Clone)"));
+        Assert.NotNull(players[1].transform.Find("RaceSystem/collie(Clone)"));
+        Assert.NotNull(players[2].transform.Find("RaceSystem/deer(Clone)"));
+        Assert.Equal([true, true, false], players.Select(p => p.transform.Find("PlayerAnimator/Root/Hips/Spine").gameObject.activeSelf));
+    }
+
+    [Fact]
+    public void FailsafePicksUpARaceChangeEvery30Seconds()
+    {
+        var players = StartGame(PlayerRace.Race.Fox, PlayerRace.Race.Lynx);
+        Race(players[1]).CurrentRace = PlayerRace.Race.Deer;
+        // The failsafe's clock runs on from the tests before: wait for its tick
+        for (var seconds = 0; players[1].transform.Find("RaceSystem/deer(Clone)") == null; seconds++)
+        {
+            Assert.True(seconds <= 30);
+            mod.UpdateWorld(1f);
+        }
+
+        Race(players[1]).CurrentRace = PlayerRace.Race.Dog;
+        Frames(29, 1f);
+        Assert.Null(players[1].transform.Find("RaceSystem/collie(Clone)"));
+        mod.UpdateWorld(1f);
+        Assert.NotNull(players[1].transform.Find("RaceSystem/collie(Clone)"));
+    }
+
+    [Fact]
+    public void TailsFollowTheHipAndDestroyedTailsAreDropped()
+    {
+        var local = StartGame(PlayerRace.Race.Fox)[0];
+        var hip = local.transform.Find("PlayerAnimator/Root/Hips/Spine");
+        var tailHip = hip.Find("fox_tail(Clone)/Spine");
+        hip.position = new Vector3(1f, 2f, 3f);
+        hip.rotation = new Quaternion(0f, 1f, 0f, 0f);
+
+        Frames(7, 0.1f);
+
+        Assert.Equal(hip.position, tailHip.position);
+        Assert.Equal(hip.rotation, tailHip.rotation);
+        SonsOfTheFurrest.Anthrofy(local);
+        Frames(7, 0.1f);
+        Assert.False(tailHip);
+    }
+
+    [Fact]
+    public void LocalArmsGetTheirMaterialsBackWhenTheTrimsAreReplaced()
+    {
+        var local = StartGame(PlayerRace.Race.Deer)[0];
+        Frames(8, 0.5f);
+
+        foreach (var name in new[] { "LeftHandTrim", "RightHandTrim" })
+        {
+            GameObject.Destroy(local.transform.Find(name).gameObject);
+            var trim = new GameObject(name);
+            trim.transform.SetParent(local.transform);
+            trim.AddComponent<SkinnedMeshRenderer>();
+        }
+        Frames(8, 0.5f);
+
+        Assert.Same(FurrestPrefab.DeerArmLeftMat, Mesh(local, "LeftHandTrim").sharedMaterial);
+        Assert.Same(FurrestPrefab.DeerArmRightMat, Mesh(local, "RightHandTrim").sharedMaterial);
     }
 }
