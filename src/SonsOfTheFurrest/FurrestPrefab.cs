@@ -40,7 +40,7 @@ namespace SonsOfTheFurrest
         public static GameObject AfoxTail { get; set; }
         [AssetReference("afox_arm_left")]
         public static Material AfoxArmLeftMat { get; set; }
-        [AssetReference("collie_arm_right")]
+        [AssetReference("afox_arm_right")]
         public static Material AfoxArmRightMat { get; set; }
 
         [AssetReference("deer")]

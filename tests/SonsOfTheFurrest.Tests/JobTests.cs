@@ -98,6 +98,8 @@ public class JobTests
 
         Assert.Equal(species + "(Clone)", local.transform.Find("RaceSystem").gameObject.GetChildren().Single(c => c.name.EndsWith("(Clone)")).name);
         Assert.Equal(species + "_tail(Clone)", local.transform.Find("PlayerAnimator/Root/Hips/Spine").gameObject.GetChildren().Single(c => c.name.EndsWith("(Clone)")).name);
+        Assert.Equal(species + "_arm_left", Mesh(local, "RaceSystem/LeftArm").sharedMaterial.name);
+        Assert.Equal(species + "_arm_right", Mesh(local, "RaceSystem/RightArm").sharedMaterial.name);
     }
 
     [Fact]
