@@ -126,11 +126,11 @@ public class SonsOfTheFurrest : SonsMod
     // Clear previously cloned pets from races if they exist
     public static void ClearClone(GameObject ply, string clone)
     {
-        var petFinder = ply.transform.FindDeepChild(clone + "(Clone)");
-        if (petFinder != null)
+        var oldClone = ply.transform.FindDeepChild(clone + "(Clone)");
+        if (oldClone != null)
         {
-            var dummyPet = petFinder.gameObject;
-            GameObject.Destroy(dummyPet);
+            var oldCloneObject = oldClone.gameObject;
+            GameObject.Destroy(oldCloneObject);
         }
     }
 
@@ -240,13 +240,13 @@ public class SonsOfTheFurrest : SonsMod
             {
                 // Redundant for vanilla species since they're already correct.
                 // Needed for modded servers
-                var boneFixer = skinnedMeshChild.bones.ToList();
+                var bones = skinnedMeshChild.bones.ToList();
 
-                boneFixer[0] = playerSpineBone;
-                boneFixer[1] = playerNeckBone;
-                boneFixer[3] = playerHeadBone;
+                bones[0] = playerSpineBone;
+                bones[1] = playerNeckBone;
+                bones[3] = playerHeadBone;
 
-                var bonesArray = boneFixer.ToArray();
+                var bonesArray = bones.ToArray();
 
                 skinnedMeshChild.bones = bonesArray;
 
@@ -279,11 +279,11 @@ public class SonsOfTheFurrest : SonsMod
         newFurTail.transform.localScale = new Vector3(0.95f, 0.95f, 0.95f);
 
         // Hacky fix for tails following you around when world origin changes
-        TailEntry tee = new TailEntry();
-        tee.tailObj = newFurTail;
-        tee.hipBone = hipBone;
-        tee.tailHipBone = newFurTail.transform.FindDeepChild("Spine");
-        tailList.Add(tee);
+        TailEntry tailEntry = new TailEntry();
+        tailEntry.tailObj = newFurTail;
+        tailEntry.hipBone = hipBone;
+        tailEntry.tailHipBone = newFurTail.transform.FindDeepChild("Spine");
+        tailList.Add(tailEntry);
 
         newFurTail.GetChildren().ForEach((Action<Transform>)delegate (Transform child)
         {
@@ -307,20 +307,20 @@ public class SonsOfTheFurrest : SonsMod
             }
         });
 
-        var leftSkinnedMesh = raceController.GetLeftArm();
-        var rightSkinnedMesh = raceController.GetRightArm();
+        var leftArm = raceController.GetLeftArm();
+        var rightArm = raceController.GetRightArm();
 
-        leftSkinnedMesh.GetComponent<SkinnedMeshRenderer>().material = armLeftMat;
-        rightSkinnedMesh.GetComponent<SkinnedMeshRenderer>().material = armRightMat;
+        leftArm.GetComponent<SkinnedMeshRenderer>().material = armLeftMat;
+        rightArm.GetComponent<SkinnedMeshRenderer>().material = armRightMat;
 
         if (isPlayer)
         {
             // Handtrim is always there so it can be set on init. Only the player has it 
-            leftSkinnedMesh = ply.transform.FindDeepChild("LeftHandTrim").gameObject;
-            rightSkinnedMesh = ply.transform.FindDeepChild("RightHandTrim").gameObject;
+            leftArm = ply.transform.FindDeepChild("LeftHandTrim").gameObject;
+            rightArm = ply.transform.FindDeepChild("RightHandTrim").gameObject;
 
-            leftSkinnedMesh.GetComponent<SkinnedMeshRenderer>().material = armLeftMat;
-            rightSkinnedMesh.GetComponent<SkinnedMeshRenderer>().material = armRightMat;
+            leftArm.GetComponent<SkinnedMeshRenderer>().material = armLeftMat;
+            rightArm.GetComponent<SkinnedMeshRenderer>().material = armRightMat;
 
             localPlayerSpecies = species;
         }
