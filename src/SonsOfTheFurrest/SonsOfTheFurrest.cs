@@ -129,8 +129,7 @@ public class SonsOfTheFurrest : SonsMod
         var oldClone = ply.transform.FindDeepChild(clone + "(Clone)");
         if (oldClone != null)
         {
-            var oldCloneObject = oldClone.gameObject;
-            GameObject.Destroy(oldCloneObject);
+            GameObject.Destroy(oldClone.gameObject);
         }
     }
 
@@ -224,15 +223,13 @@ public class SonsOfTheFurrest : SonsMod
 
         Transform hipBone = hips.FindDeepChild("Spine");
 
-        Transform nyoomrot = ply.transform.FindDeepChild("Root");
-
         var newFurSkin = GameObject.Instantiate(furSkin, ply.transform.position, Quaternion.identity);
         newFurSkin.transform.SetParent(ply.transform.Find("RaceSystem"));
         newFurSkin.transform.localPosition = Vector3.zero;
         newFurSkin.transform.localRotation = Quaternion.identity;
         newFurSkin.transform.localScale = new Vector3(1f, 1f, 1f);
 
-        newFurSkin.GetChildren().ForEach((Action<Transform>)delegate (Transform child)
+        newFurSkin.GetChildren().ForEach(delegate (Transform child)
         {
             var skinnedMeshChild = child.GetComponent<SkinnedMeshRenderer>();
 
@@ -246,9 +243,7 @@ public class SonsOfTheFurrest : SonsMod
                 bones[1] = playerNeckBone;
                 bones[3] = playerHeadBone;
 
-                var bonesArray = bones.ToArray();
-
-                skinnedMeshChild.bones = bonesArray;
+                skinnedMeshChild.bones = bones.ToArray();
 
                 // Boiler-plate fixers 
                 skinnedMeshChild.sharedMaterial.shader = Shader.Find("Sons/HDRPLit");
@@ -285,7 +280,7 @@ public class SonsOfTheFurrest : SonsMod
         tailEntry.tailHipBone = newFurTail.transform.FindDeepChild("Spine");
         tailList.Add(tailEntry);
 
-        newFurTail.GetChildren().ForEach((Action<Transform>)delegate (Transform child)
+        newFurTail.GetChildren().ForEach(delegate (Transform child)
         {
             var skinnedMeshChild = child.GetComponent<SkinnedMeshRenderer>();
 
@@ -334,8 +329,8 @@ public class SonsOfTheFurrest : SonsMod
         if (localPlayerSpecies == "")
             return;
 
-        var leftHandTrim = TheForest.Utils.LocalPlayer.GameObject.transform.FindDeepChild("LeftHandTrim").gameObject;
-        var rightHandTrim = TheForest.Utils.LocalPlayer.GameObject.transform.FindDeepChild("RightHandTrim").gameObject;
+        var leftHandTrim = LocalPlayer.GameObject.transform.FindDeepChild("LeftHandTrim").gameObject;
+        var rightHandTrim = LocalPlayer.GameObject.transform.FindDeepChild("RightHandTrim").gameObject;
 
         localLeftArmSMR = leftHandTrim.GetComponent<SkinnedMeshRenderer>();
         localRightArmSMR = rightHandTrim.GetComponent<SkinnedMeshRenderer>();
@@ -369,12 +364,12 @@ public class SonsOfTheFurrest : SonsMod
 
     private static void UpdateTails()
     {
-        tailList.RemoveAll((TailEntry item) => item.tailObj == (null));
+        tailList.RemoveAll(item => item.tailObj == null);
 
         foreach (TailEntry item in tailList)
         {
-            item.tailHipBone.transform.position = item.hipBone.transform.position;
-            item.tailHipBone.transform.rotation = item.hipBone.transform.rotation;
+            item.tailHipBone.position = item.hipBone.position;
+            item.tailHipBone.rotation = item.hipBone.rotation;
         }
     }
 
@@ -384,9 +379,7 @@ public class SonsOfTheFurrest : SonsMod
 
         foreach (var player in ent)
         {
-            var raceSystem = player.gameObject.transform.Find("RaceSystem").gameObject;
-
-            RedLoader.RLog.Msg("Updating: " + player.gameObject.name);
+            RLog.Msg("Updating: " + player.gameObject.name);
             Anthrofy(player.gameObject);
         }
 
@@ -408,12 +401,12 @@ public class SonsOfTheFurrest : SonsMod
                 if (!raceSystem.activeSelf)
                 {
                     spineObj.SetActive(false);
-                    RedLoader.RLog.Msg("Hiding duplicate self: " + player.gameObject.name);
+                    RLog.Msg("Hiding duplicate self: " + player.gameObject.name);
                 }
                 else
                 {
                     spineObj.SetActive(true);
-                    RedLoader.RLog.Msg("Unhiding: " + player.gameObject.name);
+                    RLog.Msg("Unhiding: " + player.gameObject.name);
                 }
             }
         }
