@@ -163,6 +163,7 @@ public class SkinnedMeshRenderer : Component
 public record struct Vector3(float x, float y, float z)
 {
     public static Vector3 zero => default;
+    public static Vector3 one => new Vector3(1f, 1f, 1f);
 }
 
 public record struct Quaternion(float x, float y, float z, float w)

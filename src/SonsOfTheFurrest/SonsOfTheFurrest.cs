@@ -227,7 +227,7 @@ public class SonsOfTheFurrest : SonsMod
         newFurSkin.transform.SetParent(ply.transform.Find("RaceSystem"));
         newFurSkin.transform.localPosition = Vector3.zero;
         newFurSkin.transform.localRotation = Quaternion.identity;
-        newFurSkin.transform.localScale = new Vector3(1f, 1f, 1f);
+        newFurSkin.transform.localScale = Vector3.one;
 
         newFurSkin.GetChildren().ForEach(delegate (Transform child)
         {
