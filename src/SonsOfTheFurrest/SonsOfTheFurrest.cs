@@ -70,7 +70,6 @@ public class SonsOfTheFurrest : SonsMod
     }
 
     public static void RaceUpdate()
-
     {
         // Failsafe. The mod should automatically update on most things. Incase it doesn't
         // Update every ~30 seconds using a tick
@@ -118,7 +117,7 @@ public class SonsOfTheFurrest : SonsMod
             Anthrofy(ply, "arctic_fox");
         }
         else
-		{
+        {
             Anthrofy(ply, "lynx");
         }
     }
@@ -439,7 +438,7 @@ public class SonsOfTheFurrest : SonsMod
     }
 
     public void OnWorldUpdate()
-	{
+    {
         // Fix local player arms when entering map 
         armCheckTime += Time.deltaTime;
 
