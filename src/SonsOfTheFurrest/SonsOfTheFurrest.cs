@@ -8,7 +8,6 @@ using Sons.Multiplayer;
 using TheForest.Utils;
 using SonsSdk.Attributes;
 
-using System;
 using System.Linq;
 using System.Collections.Generic;
 using Il2CppInterop.Runtime.InteropTypes.Arrays;
